@@ -13,4 +13,13 @@ internal sealed class Session
     /// </summary>
     public bool HasEtablissement => CurrentEtablissement is not null;
     public bool HasExercice => CurrentExercice is not null;
+
+    /// <summary>Prend l'établissement et son exercice le plus récent (aucun sans établissement).</summary>
+    public void Load(Etablissement? etablissement)
+    {
+        CurrentEtablissement = etablissement;
+        CurrentExercice = etablissement is null
+            ? null
+            : ExerciceRepository.GetByEtablissement(etablissement.Id).FirstOrDefault();
+    }
 }

@@ -161,9 +161,9 @@ internal sealed class NavItem : Control
         // Badge de progression à droite : le texte du badge porte le sens,
         // la couleur n'en est qu'une indication.
         int badgeW = 0;
-        // No badge is drawn for NotStarted or for empty text, and badgeW then stays 0 so the label
+        // No badge is drawn for None or for empty text, and badgeW then stays 0 so the label
         // takes the full width.
-        if (Status != NavStatus.NotStarted && !string.IsNullOrEmpty(StatusText))
+        if (Status != NavStatus.None && !string.IsNullOrEmpty(StatusText))
         {
             var size = TextRenderer.MeasureText(StatusText, Theme.Small);
             badgeW = size.Width + 14;
