@@ -68,13 +68,21 @@ public abstract class DbTest : IDisposable
     internal static void Answering(Action action, params Action<Form>[] responders)
     {
         var queue = new Queue<Action<Form>>(responders);
-        var handled = new HashSet<Form>();
+        Form? last = null;
+        var deadline = DateTime.Now.AddSeconds(20);
         using var timer = new System.Windows.Forms.Timer { Interval = 50 };
         timer.Tick += (_, _) =>
         {
+            // A window is answered again when it is back on top after another one closed.
             var top = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible);
-            if (top is null || !handled.Add(top) || queue.Count == 0) return;
-            queue.Dequeue()(top);
+            // A window nobody answers is closed in the end, so that a failing test does not hang.
+            if (top is not null && DateTime.Now > deadline) top.DialogResult = DialogResult.Cancel;
+            if (top is null || top == last || queue.Count == 0) return;
+            last = top;
+            // Run from the window's message loop rather than inside Tick, so that a window it
+            // opens in turn is answered too.
+            var respond = queue.Dequeue();
+            top.BeginInvoke(new Action(() => respond(top)));
         };
         timer.Start();
         action();
