@@ -39,7 +39,7 @@ internal sealed class MainForm : Form
             ("voyages", "3", "Voyages scolaires"),
         })
         {
-            var item = new NavItem { Number = number, LabelText = label, Width = 240 };
+            var item = new NavItem { Number = number, LabelText = label, Width = 280 };
             item.Click += (_, _) => Navigate(key, false);
             _nav[key] = item;
             nav.Controls.Add(item);
@@ -55,11 +55,11 @@ internal sealed class MainForm : Form
         };
         var head = new Label
         {
-            Text = "ÉTABLISSEMENT", Dock = DockStyle.Top, Height = 28, Font = Theme.Small,
+            Text = "ÉTABLISSEMENT", Dock = DockStyle.Top, Height = 32, Font = Theme.Small,
             ForeColor = Theme.SidebarHead, TextAlign = ContentAlignment.BottomLeft,
         };
-        var sidebar = new Panel { Dock = DockStyle.Left, Width = 240, BackColor = Theme.Sidebar };
-        var top = new Panel { Dock = DockStyle.Top, Height = 64, BackColor = Theme.Sidebar, Padding = new Padding(12, 0, 12, 8) };
+        var sidebar = new Panel { Dock = DockStyle.Left, Width = 280, BackColor = Theme.Sidebar };
+        var top = new Panel { Dock = DockStyle.Top, Height = 72, BackColor = Theme.Sidebar, Padding = new Padding(12, 0, 12, 8) };
         top.Controls.Add(_etablissements);
         top.Controls.Add(head);
         sidebar.Controls.Add(nav);

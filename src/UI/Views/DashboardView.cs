@@ -46,18 +46,18 @@ internal sealed class DashboardView : UserControl
             using var dlg = new OpenFileDialog { Filter = BaseFilter };
             if (dlg.ShowDialog(this) == DialogResult.OK) Importer(dlg.FileName);
         };
-        Control actions = Ui.PanelBox($"Budget {exercice.Annee} — {etab.Intitule}", 620,
+        Control actions = Ui.PanelBox($"Budget {exercice.Annee} — {etab.Intitule}", 760,
             Hint("Budget prévisionnel en PDF, copie de la base de données."), out FlowLayoutPanel bar);
         bar.Controls.AddRange(new Control[] { nouvelle, pdf, export, import });
 
-        Controls.Add(Ui.VStack(20, Ui.InfoBox($"Services de l'année {exercice.Annee}", 620, services), actions));
+        Controls.Add(Ui.VStack(20, Ui.InfoBox($"Services de l'année {exercice.Annee}", 760, services), actions));
     }
 
     private const string BaseFilter = "Base Scolar Budget (*.db)|*.db|Tous les fichiers (*.*)|*.*";
 
     private static Label Hint(string text) => new()
     {
-        Text = text, AutoSize = true, MaximumSize = new Size(580, 0), Font = Theme.Base, ForeColor = Theme.Muted,
+        Text = text, AutoSize = true, MaximumSize = new Size(720, 0), Font = Theme.Base, ForeColor = Theme.Muted,
     };
 
     private void BudgetPdf(Exercice exercice, Etablissement etab)

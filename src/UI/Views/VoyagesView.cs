@@ -79,11 +79,11 @@ internal sealed class VoyagesView : UserControl
             HeaderStyle = ColumnHeaderStyle.Nonclickable, BorderStyle = BorderStyle.FixedSingle,
             Font = Theme.Base, ForeColor = Theme.Text, Height = 260,
         };
-        _list.Columns.Add("Intitulé", 210);
-        _list.Columns.Add("Service", 200);
-        _list.Columns.Add("Participation des familles", 150, HorizontalAlignment.Right);
+        _list.Columns.Add("Intitulé", 170);
+        _list.Columns.Add("Service", 180);
+        _list.Columns.Add("Participation des familles", 160, HorizontalAlignment.Right);
         _list.Columns.Add("Code activité", 90);
-        _list.Columns.Add("Compte comptable", 70);
+        _list.Columns.Add("Compte comptable", 110);
 
         Control box = Ui.PanelBox($"Voyages scolaires {exercice.Annee}", 760, _list, out FlowLayoutPanel actions);
         var ajouter = Ui.PrimaryButton("Ajouter");
