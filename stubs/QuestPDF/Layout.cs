@@ -120,12 +120,8 @@ internal sealed class ColumnElement : Element
         if (placed.Count == 0 && Items.Count > 0) return Slice.Nothing;
         return new Slice(y, (page, r) =>
         {
-            for (int i = 0; i < placed.Count; i++)
-            {
-                double bottom = i + 1 < placed.Count ? placed[i + 1].Y : y;
-                var (top0, s) = placed[i];
-                s.Draw?.Invoke(page, new XRect(r.X, r.Y + top0, r.Width, Math.Max(s.Height, bottom - top0 - (i + 1 < placed.Count ? Spacing : 0))));
-            }
+            foreach (var (top0, s) in placed)
+                s.Draw?.Invoke(page, new XRect(r.X, r.Y + top0, r.Width, s.Height));
         }, rest);
     }
 }
