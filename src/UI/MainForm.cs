@@ -9,6 +9,7 @@ namespace ScolarBudget.UI;
 /// </summary>
 internal sealed class MainForm : Form
 {
+    private const int SidebarWidth = 280;
     private readonly Session _session = new();
     private readonly ShellContext _ctx;
     private readonly DarkComboBox _etablissements = new() { Dock = DockStyle.Top };
@@ -39,7 +40,7 @@ internal sealed class MainForm : Form
             ("voyages", "3", "Voyages scolaires"),
         })
         {
-            var item = new NavItem { Number = number, LabelText = label, Width = 280 };
+            var item = new NavItem { Number = number, LabelText = label, Width = SidebarWidth };
             item.Click += (_, _) => Navigate(key, false);
             _nav[key] = item;
             nav.Controls.Add(item);
@@ -58,7 +59,7 @@ internal sealed class MainForm : Form
             Text = "ÉTABLISSEMENT", Dock = DockStyle.Top, Height = 32, Font = Theme.Small,
             ForeColor = Theme.SidebarHead, TextAlign = ContentAlignment.BottomLeft,
         };
-        var sidebar = new Panel { Dock = DockStyle.Left, Width = 280, BackColor = Theme.Sidebar };
+        var sidebar = new Panel { Dock = DockStyle.Left, Width = SidebarWidth, BackColor = Theme.Sidebar };
         var top = new Panel { Dock = DockStyle.Top, Height = 72, BackColor = Theme.Sidebar, Padding = new Padding(12, 0, 12, 8) };
         top.Controls.Add(_etablissements);
         top.Controls.Add(head);

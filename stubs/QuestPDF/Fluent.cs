@@ -120,9 +120,16 @@ public sealed class TableCellDescriptor
 public sealed class TableDescriptor
 {
     internal TableElement Element { get; } = new();
-    private readonly bool _right;
+    private readonly TableCellDescriptor _header;
+    private readonly TableCellDescriptor _body;
 
-    internal TableDescriptor(bool right) => _right = right;
+    internal TableDescriptor(bool right)
+    {
+        _header = new TableCellDescriptor(right);
+        _body = new TableCellDescriptor(right);
+        Element.Header = _header.Cells;
+        Element.Cells = _body.Cells;
+    }
 
     public void ColumnsDefinition(Action<TableColumnsDefinitionDescriptor> handler)
     {
@@ -132,20 +139,10 @@ public sealed class TableDescriptor
     }
 
     /// <summary>Header cells, repeated at the top of each page the table runs over.</summary>
-    public void Header(Action<TableCellDescriptor> handler)
-    {
-        var header = new TableCellDescriptor(_right);
-        handler(header);
-        Element.Header.AddRange(header.Cells);
-    }
+    public void Header(Action<TableCellDescriptor> handler) => handler(_header);
 
     /// <summary>The next cell, filling the table row by row.</summary>
-    public IContainer Cell()
-    {
-        var cell = new Box { Right = _right };
-        Element.Cells.Add(cell);
-        return cell;
-    }
+    public IContainer Cell() => _body.Cell();
 }
 
 public sealed class TextDescriptor
