@@ -95,6 +95,8 @@ internal static class Database
     /// <summary>J9 — Importe un fichier base de données.</summary>
     public static void Import(string sourcePath)
     {
+        // Pooled connections keep the file open; they are closed before it is copied or replaced.
+        SqliteConnection.ClearAllPools();
         // The current file is saved beside itself so a failing import can be rolled back.
         var backup = _dbPath + ".importbak";
         File.Copy(_dbPath, backup, overwrite: true);
@@ -109,7 +111,8 @@ internal static class Database
         catch
         {
             // Any failure, copy, migration or read, restores the previous file and rethrows to the
-            // caller.
+            // caller, once the connections the failed steps left in the pool are closed.
+            SqliteConnection.ClearAllPools();
             File.Copy(backup, _dbPath, overwrite: true);
             throw;
         }

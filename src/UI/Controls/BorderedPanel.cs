@@ -55,6 +55,8 @@ internal sealed class HeaderBar : Panel
         Height = 39;
         BackColor = Theme.Head;
         DoubleBuffered = true;
+        // The bottom padding keeps the label off the last row, where the rule is drawn.
+        Padding = new Padding(0, 0, 0, 1);
         Controls.Add(new Label
         {
             Text = text,
@@ -88,12 +90,14 @@ internal sealed class ActionBar : Panel
         Height = 53;
         BackColor = ColorTranslator.FromHtml("#fafbfc");
         DoubleBuffered = true;
+        // The top padding keeps Flow off row 0, where the separator is drawn.
+        Padding = new Padding(0, 1, 0, 0);
         Flow = new FlowLayoutPanel
         {
             Dock = DockStyle.Fill,
             FlowDirection = FlowDirection.RightToLeft,
             WrapContents = false,
-            Padding = new Padding(0, 11, 14, 0),
+            Padding = new Padding(0, 10, 14, 0),
         };
         Controls.Add(Flow);
     }
@@ -102,8 +106,8 @@ internal sealed class ActionBar : Panel
     {
         base.OnPaint(e);
         using var pen = new Pen(Theme.Border);
-        // Drawn on row 0 as a separator above the buttons; Flow fills the panel but its top
-        // padding leaves that row visible.
+        // Drawn on row 0 as a separator above the buttons; the panel's top padding keeps Flow
+        // below that row.
         e.Graphics.DrawLine(pen, 0, 0, Width, 0);
     }
 }
