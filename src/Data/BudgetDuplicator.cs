@@ -3,7 +3,7 @@ using ScolarBudget.Data;
 namespace ScolarBudget.Data;
 
 /// <summary>
-/// N.9 — Clone la structure d'un exercice (services, voyages, recettes,
+/// Clone la structure d'un exercice (services, voyages, recettes,
 /// dépenses) vers un exercice nouvellement créé, en rattachant chaque élément
 /// aux nouveaux identifiants.
 /// </summary>
@@ -70,7 +70,7 @@ internal static class BudgetDuplicator
                 RecetteRepository.SetCouleur(newId, r.Couleur);
             recetteMap[r.Id] = newId;
 
-            // N.18 : Recette ventilée — attributions et montants de répartition.
+            // Recette ventilée — attributions et montants de répartition.
             foreach (var (serviceId, montantAlloue) in RecetteVentilationRepository.GetAll(r.Id))
             {
                 // A ventilation toward a service that was not copied is skipped rather than

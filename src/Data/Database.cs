@@ -85,14 +85,14 @@ internal static class Database
         SetUserVersion(cnx, SchemaVersion);
     }
 
-    /// <summary>J9 — Exporte une copie du fichier base de données.</summary>
+    /// <summary>Exporte une copie du fichier base de données.</summary>
     public static void Export(string targetPath)
     {
         // Copies the file as is; overwrite replaces any existing target.
         File.Copy(_dbPath, targetPath, overwrite: true);
     }
 
-    /// <summary>J9 — Importe un fichier base de données.</summary>
+    /// <summary>Importe un fichier base de données.</summary>
     public static void Import(string sourcePath)
     {
         // Pooled connections keep the file open; they are closed before it is copied or replaced.
