@@ -25,7 +25,7 @@ static class VoyageRecetteBuilder
         // account becomes "" so it can serve as a tuple key.
         foreach (var g in VoyageRepository.GetByExercice(exerciceId)
                      .Where(v => v.ServiceId != null && v.ParticipationFamilles > 0)
-                     .GroupBy(v => (v.ServiceId!.Value,
+                     .GroupBy(v => (serviceId: v.ServiceId!.Value,
                                     ca: v.CodeActivite ?? "",
                                     cc: v.CompteComptable ?? "")))
         {
@@ -46,7 +46,7 @@ static class VoyageRecetteBuilder
                 CompteComptable = cc,
                 MontantTotal = total,
                 Mode = "affectee",
-                ServiceId = g.Key.Item1,
+                ServiceId = g.Key.serviceId,
                 Information = "Voyages : " + noms,
                 QuestionSource = "q07_voyages_fin"
             });
@@ -56,7 +56,7 @@ static class VoyageRecetteBuilder
             DepenseRepository.Insert(new Depense
             {
                 ExerciceId = exerciceId,
-                ServiceId = g.Key.Item1,
+                ServiceId = g.Key.serviceId,
                 Domaine = "VOYAGE",
                 CodeActivite = ca,
                 Montant = total,
