@@ -104,7 +104,7 @@ internal sealed class MainForm : Form
         var etablissement = _session.CurrentEtablissement;
         var exercice = _session.CurrentExercice;
         int voyages = exercice is null ? 0 : VoyageRepository.GetByExercice(exercice.Id).Count;
-        SetStep("etablissement", false, etablissement is null ? null : etablissement.Nature);
+        SetStep("etablissement", false, etablissement?.Nature);
         SetStep("annee", etablissement is null, exercice?.Annee.ToString());
         SetStep("voyages", exercice is null, voyages > 0 ? voyages + (voyages > 1 ? " voyages" : " voyage") : null);
     }

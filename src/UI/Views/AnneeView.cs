@@ -74,12 +74,12 @@ internal sealed class AnneeView : UserControl
             grid.Controls.Add(Ui.Field("Point de départ", _dupSource), 0, 1);
         }
 
-        FlowLayoutPanel body;
-        Control card = Ui.PanelBox(_editingId == 0 ? "Nouvelle année" : "Année du budget", 460, grid, out body);
+        Control card = Ui.PanelBox(_editingId == 0 ? "Nouvelle année" : "Année du budget", 460, grid,
+            out FlowLayoutPanel actions);
 
         Button save = Ui.PrimaryButton("Enregistrer");
         save.Click += (_, _) => Save(etab.Id);
-        body.Controls.Add(save);
+        actions.Controls.Add(save);
 
         Controls.Add(Ui.VStack(20, hint, card));
     }

@@ -42,15 +42,15 @@ internal sealed class EtablissementView : UserControl
         grid.Controls.Add(Ui.Field("Secrétaire général", _secretaire), 0, 5);
 
         Control card = Ui.PanelBox(_editing is null ? "Nouvel établissement" : "Établissement", 460, grid,
-            out FlowLayoutPanel body);
+            out FlowLayoutPanel actions);
         Button save = Ui.PrimaryButton("Enregistrer");
         save.Click += (_, _) => Save();
-        body.Controls.Add(save);
+        actions.Controls.Add(save);
         if (_editing is not null)
         {
             Button nouveau = Ui.SecondaryButton("Nouvel établissement");
             nouveau.Click += (_, _) => _ctx.Navigate("etablissement", true);
-            body.Controls.Add(nouveau);
+            actions.Controls.Add(nouveau);
         }
 
         Controls.Add(Ui.VStack(20, card));
