@@ -1,6 +1,3 @@
-using ScolarBudget.Data;
-using ScolarBudget.UI.Views;
-
 namespace ScolarBudget.UI;
 
 /// <summary>Point de couture unique entre la fenêtre principale et les écrans.</summary>

@@ -1,5 +1,3 @@
-using ScolarBudget.Data;
-
 namespace ScolarBudget.UI.Controls;
 
 /// <summary>

@@ -1,6 +1,5 @@
 using System.Linq;
 using ScolarBudget.Data;
-using ScolarBudget.UI;
 using ScolarBudget.UI.Controls;
 
 namespace ScolarBudget.UI.Views;
